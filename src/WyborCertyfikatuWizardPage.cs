@@ -50,7 +50,10 @@ namespace OBRODOR.EDeklaracje.Forms.Pages
                 {
                     // If two certificates share a serial, the first one enumerated is returned.
                     if (enumTmp.Current.SerialNumber == serial)
-                        return enumTmp.Current;
+                    {
+                        certyfikat = enumTmp.Current;
+                        break;
+                    }
                 }
 
                 store.Close();

@@ -179,6 +179,7 @@ namespace EDeklaracje.Tests
             Click("btnNext", "btnNext", "btnBack");
             Assert.Equal("WyborCertyfikatuWizardPage", Current);
             Assert.Equal("&Dalej >", Find("btnNext").Text);
+            Assert.Single(((DataGridView)Find("dgvCertyfikaty")).Rows);
             Click("btnBack");
             ToKwotaPrzychodu("1");
             Click("btnNext", "btnBack");
