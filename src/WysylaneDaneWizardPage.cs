@@ -100,13 +100,13 @@ namespace OBRODOR.EDeklaracje.Forms.Pages
                 {
                     UPO = gateService.GateService.requestUPO(new requestUPO { refId = RefId });
                     int i = 0;
-                    // Statuses 301–303 are re-requested at most three more times, sleeping 2 s
-                    // after each, so there are up to 4 requests in about 6 s. Whatever status
-                    // comes last, the wizard moves on.
+                    // Statuses 301–303 are re-requested at most three more times, 2 s apart,
+                    // so there are up to 4 requests in about 6 s. Whatever status comes last,
+                    // the wizard moves on.
                     while ((UPO.status == 301 || UPO.status == 302 || UPO.status == 303) && i<3)
                     {
-                        UPO = gateService.GateService.requestUPO(new requestUPO { refId = RefId });
                         System.Threading.Thread.Sleep(2000);
+                        UPO = gateService.GateService.requestUPO(new requestUPO { refId = RefId });
                         i++;
                     }
                 }

@@ -1,14 +1,14 @@
 #!/usr/bin/env python3
 """Stand-in for the e-Deklaracje gateway: SOAP 1.1 sendDocument, sendUnsignDocument and
 requestUPO on 127.0.0.1, for tests and tries. Usage: bramka.py [port]"""
-import base64, datetime, hashlib, sys, uuid
+import base64, datetime, hashlib, sys, time, uuid
 import xml.etree.ElementTree as ET
 from http.server import BaseHTTPRequestHandler, HTTPServer
 from xml.sax.saxutils import escape
 
 NS = 'https://bramka.e-deklaracje.mf.gov.pl/xsd'
 PODP = '{http://e-deklaracje.mf.gov.pl/Repozytorium/Definicje/Podpis/}'
-documents = {}  # refId -> dict(data, status, statusOpis, received, requests)
+documents = {}  # refId -> dict(data, status, statusOpis, received, first UPO request time)
 
 
 def text(root, name):
@@ -31,7 +31,7 @@ def send(request, signed):
     data = base64.b64decode(text(request, 'document') or '')
     status, opis = check(data, signed)
     ref = uuid.uuid4().hex
-    documents[ref] = dict(data=data, status=status, statusOpis=opis, requests=0,
+    documents[ref] = dict(data=data, status=status, statusOpis=opis,
                           received=datetime.datetime.now().isoformat(timespec='seconds'))
     return dict(refId=ref, status=status, statusOpis=opis)
 
@@ -43,8 +43,7 @@ def request_upo(request):
         return dict(status=300, statusOpis='Brak dokumentu o podanym numerze referencyjnym')
     if doc['status'] != 100:
         return dict(status=doc['status'], statusOpis=doc['statusOpis'])
-    doc['requests'] += 1
-    if doc['requests'] == 1:
+    if time.time() - doc.setdefault('first', time.time()) < 5:  # processing takes 5 s
         return dict(status=301, statusOpis='Dokument w trakcie przetwarzania')
     root = ET.fromstring(doc['data'])
     upo = ('<Potwierdzenie><NumerReferencyjny>%s</NumerReferencyjny><SkrotDokumentu>%s</SkrotDokumentu>'
