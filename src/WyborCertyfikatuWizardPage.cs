@@ -45,13 +45,13 @@ namespace OBRODOR.EDeklaracje.Forms.Pages
 
                 store.Open(System.Security.Cryptography.X509Certificates.OpenFlags.OpenExistingOnly);
 
-                var enumTmp = store.Certificates.GetEnumerator();
-                while (enumTmp.MoveNext())
+                var enumerator = store.Certificates.GetEnumerator();
+                while (enumerator.MoveNext())
                 {
                     // If two certificates share a serial, the first one enumerated is returned.
-                    if (enumTmp.Current.SerialNumber == serial)
+                    if (enumerator.Current.SerialNumber == serial)
                     {
-                        certyfikat = enumTmp.Current;
+                        certyfikat = enumerator.Current;
                         break;
                     }
                 }
@@ -154,16 +154,16 @@ namespace OBRODOR.EDeklaracje.Forms.Pages
 
             DataView view = new DataView(Certyfikaty);
 
-            var enumTmp = store.Certificates.GetEnumerator();
-            while (enumTmp.MoveNext())
+            var enumerator = store.Certificates.GetEnumerator();
+            while (enumerator.MoveNext())
             {
                 DataRow newRow = Certyfikaty.NewRow();
-                newRow[0] = enumTmp.Current.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false);
-                newRow[1] = enumTmp.Current.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, true);
-                newRow[2] = enumTmp.Current.GetEffectiveDateString();
-                newRow[3] = enumTmp.Current.GetExpirationDateString();
-                newRow[4] = enumTmp.Current.GetCertHashString();
-                newRow[5] = enumTmp.Current.SerialNumber;
+                newRow[0] = enumerator.Current.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false);
+                newRow[1] = enumerator.Current.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, true);
+                newRow[2] = enumerator.Current.GetEffectiveDateString();
+                newRow[3] = enumerator.Current.GetExpirationDateString();
+                newRow[4] = enumerator.Current.GetCertHashString();
+                newRow[5] = enumerator.Current.SerialNumber;
 
                 Certyfikaty.Rows.Add(newRow);
                                 
