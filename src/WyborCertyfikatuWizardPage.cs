@@ -9,7 +9,6 @@ using Generic.UI.Forms;
 using Generic.UI.Tools;
 using OBRODOR.Components.Cryptography;
 using OBRODOR.Components.Cryptography.Xades;
-using Pity.Core.Business;
 using Pity.Documents;
 
 namespace OBRODOR.EDeklaracje.Forms.Pages
@@ -96,7 +95,7 @@ namespace OBRODOR.EDeklaracje.Forms.Pages
                     Documents documents = ((EDeklaracjeWizardForm)base.Wizard).Documents;
 
                     string byte64 = "";
-                    object edoc = ((IEMasterDocument)documents.GetMasterDocument()).GetEDocument();
+                    object edoc = documents.GetMasterDocument().GetEDocument();
                     ByteProvider.GetByte64(edoc, ref byte64);
 
                     // PreserveWhitespace keeps the text exactly as loaded, because whitespace is
