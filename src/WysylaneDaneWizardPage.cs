@@ -125,18 +125,14 @@ namespace OBRODOR.EDeklaracje.Forms.Pages
         /// </summary>
         protected override string OnWizardBack()
         {
-            string strokaTymczasowa = "";
-
             ((EDeklaracjeWizardForm)base.Wizard).SetNextText("&Dalej >");
 
             SposobWysylkiWizardPage sposobWysylki = ((SposobWysylkiWizardPage)base.Wizard.GetWizardPage("SposobWysylki"));
 
             if(sposobWysylki.RodzajAutentykacji == RodzajAutentykacjiMF.OgolnokrajowaSystemUwierzytelnieniaPodatnika)
-                {strokaTymczasowa = "KwotaPrzychodu";}
+                return "KwotaPrzychodu";
             else
-                {strokaTymczasowa = "WyborCertyfikatu";}
-
-            return strokaTymczasowa;
+                return "WyborCertyfikatu";
         }
 
         /// <summary>
