@@ -193,7 +193,7 @@ namespace OBRODOR.EDeklaracje.Forms.Pages
             zapiszDaneDoPlikuToolStripMenuItem.Text = "Zapisz E-Deklarację do pliku...";
             zapiszDaneDoPlikuToolStripMenuItem.Click += new EventHandler(zapiszDaneDoPlikuToolStripMenuItem_Click);
             //
-            //  X M L   V I E W E R
+            // xmlViewer
             //
             this.xmlViewer.AllowNavigation = false;
             this.xmlViewer.AllowWebBrowserDrop = false;
@@ -206,7 +206,7 @@ namespace OBRODOR.EDeklaracje.Forms.Pages
             this.xmlViewer.TabIndex = 1;
             this.xmlViewer.WebBrowserShortcutsEnabled = false;
             //
-            //  W Y S Y L A N E   D A N E   P A G E
+            // WysylaneDaneWizardPage
             //
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
